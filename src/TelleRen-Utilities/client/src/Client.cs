@@ -21,7 +21,7 @@ namespace TelleRen.Utilities
                 (Exports["TelleRen-Notify"] as dynamic).bdNotify(new { message, type, timeOut, queue = true });
             } else if(C.GetResourceState("pNotify") == "started")
             {
-                (Exports["TelleRen-Notify"] as dynamic).bdNotify(new { message, type, timeOut });
+                (Exports["pNotify"] as dynamic).bdNotify(new { message, type, timeOut });
             } else
             {
                 C.SetNotificationTextEntry("STRING");
@@ -99,7 +99,7 @@ namespace TelleRen.Utilities
 
             public async Task<int> ClonePed(int PedToCloneId, Vector3 Position)
             {
-                var TempEntity = C.CreatePed(6, (uint)C.GetEntityModel(PedToCloneId), 0.0f, 0.0f, 0.0f, 0.0f, true, false);
+                var TempEntity = C.CreatePed(6, (uint)C.GetEntityModel(PedToCloneId), Position.X, Position.Y, Position.Z, 0.0f, true, false);
 
                 C.ClonePedToTarget(PedToCloneId, TempEntity);
 
