@@ -129,7 +129,7 @@ namespace CitizenFX.Core
         {
         }
 
-        public float Speed => (float)Math.Sqrt(Velocity.X * Velocity.X + Velocity.Y * Velocity.Y + Velocity.Z * Velocity.Z);
+        public float Speed => Native.API.GetDistanceBetweenCoords(0f, 0f, 0f, Velocity.X, Velocity.Y, Velocity.Z, true);
     }
 
     public class Player
