@@ -121,7 +121,9 @@ namespace TelleRen.Utilities.Tests
             functions.EntityFaceEntity(new Ped(other), new Ped(me), true);
             Assert.Equal(270f, C.GetEntityHeading(other), 3);
             functions.EntityFaceEntity(new Ped(me), new Ped(other), 30f);
-            Assert.Equal(210f, C.GetEntityHeading(other), 3);
+            Assert.Equal(30f, C.GetEntityHeading(other), 3);
+            functions.EntityFaceEntity(new Ped(me), new Ped(other), 300f);
+            Assert.Equal(120f, C.GetEntityHeading(other), 3);
         }
 
         [Fact]
@@ -220,6 +222,8 @@ namespace TelleRen.Utilities.Tests
             Assert.True(cast.hit);
             Assert.Equal(ahead, cast.entity);
             Near(0f, 5f, 0.5f, cast.hitPosition);
+            Near(0f, 5f, 0.5f, await functions.RaycastFromCamera(-1));
+            Host.PendingPolls = 1;
             Near(0f, 5f, 0.5f, await functions.RaycastFromCamera(-1));
 
             Host.CamRotation = new Vector3(0f, 0f, 90f);

@@ -204,12 +204,17 @@ namespace CitizenFX.Core.Native
             return GetShapeTestResult(rayHandle, ref hit, ref endCoords, ref surfaceNormal, ref entityHit);
         }
 
-        // 2 with the outputs the first time; 0, outputs left as they were, after that.
+        // 1 (pending) while Host.PendingPolls counts down; then 2 with the outputs; 0, outputs left as they were, after that.
         public static int GetShapeTestResult(int shapeTestHandle, ref bool hit, ref Vector3 endCoords, ref Vector3 surfaceNormal, ref int entityHit)
         {
             if (!shapeTests.TryGetValue(shapeTestHandle, out Tuple<bool, Vector3, int> result))
             {
                 return 0;
+            }
+            if (Host.PendingPolls > 0)
+            {
+                Host.PendingPolls--;
+                return 1;
             }
             shapeTests.Remove(shapeTestHandle);
             hit = result.Item1;

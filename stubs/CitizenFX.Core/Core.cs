@@ -188,6 +188,7 @@ namespace CitizenFX.Core
         public static Dictionary<string, Dictionary<string, Delegate>> Resources; // running resource: its exports
         public static Vector3 CamPosition, CamRotation;
         public static List<Drawing> Drawn;
+        public static int PendingPolls; // shape test polls still to answer pending
         internal static string Text;
         static int lastHandle;
 
@@ -210,6 +211,7 @@ namespace CitizenFX.Core
             Resources = new Dictionary<string, Dictionary<string, Delegate>>();
             CamPosition = CamRotation = Vector3.Zero;
             Drawn = new List<Drawing>();
+            PendingPolls = 0;
             Text = "";
         }
 

@@ -143,7 +143,7 @@ namespace TelleRen.Utilities
                 float dy = p1.Position.Y - p2.Position.Y;
                 var heading = C.GetHeadingFromVector_2d(dx, dy);
 
-                if (heading - currentheading > heading + 180 - currentheading)
+                if (Math.Cos((heading - currentheading) * Math.PI / 180) > 0)
                 {
                     p2.Heading = currentheading;
                 }
@@ -447,7 +447,7 @@ namespace TelleRen.Utilities
                     await Delay(0);
                     int result = C.GetShapeTestResult(handle, ref hit, ref endCoords, ref surfaceNormal, ref entityHit);
 
-                    if (result != 2) 
+                    if (result != 1) 
                     {
                         break;
                     }
