@@ -280,8 +280,6 @@ namespace TelleRen.Utilities
                     Ped t = p.Character;
                     if (C.NetworkIsPlayerActive(p.Handle) && t.Handle != Game.PlayerPed.Handle)
                     {
-                        Vector3 p1 = Game.PlayerPed.Position;
-                        Vector3 p2 = t.Position;
                         double distance = Math.Floor(GetDistanceBetweenEntities(Game.PlayerPed, t));
 
                         if (distance < closestdistance && t.IsVisible == true && t != Game.PlayerPed)
@@ -423,7 +421,6 @@ namespace TelleRen.Utilities
                 bool hit = false;
                 Vector3 endCoords = Vector3.Zero;
                 Vector3 surfaceNormal = Vector3.Zero;
-                uint materialHash = 0;
                 int entityHit = -1;
 
                 Vector3 destination = coords + (normal * 10f);
@@ -570,12 +567,12 @@ namespace TelleRen.Utilities
                     Y = cameraCoord.Y + direction.Y * distance,
                     Z = cameraCoord.Z + direction.Z * distance
                 };
-                var b = C.StartShapeTestRay(cameraCoord.X, cameraCoord.Y, cameraCoord.Z, destination.X, destination.Y, destination.Z, -1, -1, 1);
+                int handle = C.StartShapeTestRay(cameraCoord.X, cameraCoord.Y, cameraCoord.Z, destination.X, destination.Y, destination.Z, -1, -1, 1);
                 bool hit = false;
                 Vector3 endCoords = Vector3.Zero;
                 Vector3 surfaceNormal = Vector3.Zero;
                 int entityHit = -1;
-                var a = C.GetShapeTestResult(b, ref hit, ref endCoords, ref surfaceNormal, ref entityHit);
+                C.GetShapeTestResult(handle, ref hit, ref endCoords, ref surfaceNormal, ref entityHit);
 
                 Objects.RayCastObj obj = new Objects.RayCastObj();
                 obj.hit = hit;
