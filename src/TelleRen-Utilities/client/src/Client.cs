@@ -549,11 +549,8 @@ namespace TelleRen.Utilities
 
             public Vector3 RotationToDirection(Vector3 rotation)
             {
-                Vector3 processed;
-                Vector3 direction;
-                processed = new Vector3(0.0174532924f * rotation.X, 0.0174532924f * rotation.Y, 0.0174532924f * rotation.Z);
-                direction = new Vector3(-(float)Math.Sin((double)processed.Z) * Math.Abs((float)Math.Cos((double)processed.X)), (float)Math.Cos((double)processed.Z) * Math.Abs((float)Math.Cos((double)processed.X)), (float)Math.Sin((double)processed.X));
-                return direction;
+                Vector3 processed = new Vector3(0.0174532924f * rotation.X, 0.0174532924f * rotation.Y, 0.0174532924f * rotation.Z);
+                return new Vector3(-(float)Math.Sin(processed.Z) * Math.Abs((float)Math.Cos(processed.X)), (float)Math.Cos(processed.Z) * Math.Abs((float)Math.Cos(processed.X)), (float)Math.Sin(processed.X));
             }
 
             public Objects.RayCastObj RayCastGameplayCamera(float distance)
