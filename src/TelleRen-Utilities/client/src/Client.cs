@@ -472,7 +472,7 @@ namespace TelleRen.Utilities
                 }
 
                 Vector3 rotation = veh.Rotation;
-                float rz = (3.1415927f * rotation.Z / 180);
+                float rz = ((float)Math.PI * rotation.Z / 180);
                 float catetoopostoX = (float)-Math.Sin(rz);
                 float catetoopostoY = (float)Math.Cos(rz);
                 float x = ((catetoopostoX * velocity.X) + (catetoopostoY * velocity.Y)) / hip;
