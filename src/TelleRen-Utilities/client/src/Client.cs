@@ -99,7 +99,7 @@ namespace TelleRen.Utilities
 
             public async Task<int> ClonePed(int PedToCloneId, Vector3 Position)
             {
-                var TempEntity = C.CreatePed(6, (uint)C.GetEntityModel(PedToCloneId), Position.X, Position.Y, Position.Z, 0.0f, true, false);
+                var TempEntity = C.CreatePed(6, C.GetEntityModel(PedToCloneId), Position.X, Position.Y, Position.Z, 0.0f, true, false);
 
                 C.ClonePedToTarget(PedToCloneId, TempEntity);
 
@@ -214,7 +214,7 @@ namespace TelleRen.Utilities
                 {
                     if (classBlacklist != null)
                     {
-                        uint model = (uint)C.GetEntityModel(entity);
+                        uint model = C.GetEntityModel(entity);
                         int entityClass = C.GetVehicleClassFromName(model);
                         if (classBlacklist.Contains(entityClass.ToString()))
                         {
@@ -245,7 +245,7 @@ namespace TelleRen.Utilities
 
                 foreach (int entity in C.GetGamePool("CVehicle"))
                 {
-                    uint model = (uint)C.GetEntityModel(entity);
+                    uint model = C.GetEntityModel(entity);
                     int entityClass = C.GetVehicleClassFromName(model);
 
                     if (vehclass != entityClass.ToString())
@@ -583,7 +583,7 @@ namespace TelleRen.Utilities
             {
                 Vector3 min = Vector3.Zero;
                 Vector3 max = Vector3.Zero;
-                C.GetModelDimensions((uint)C.GetEntityModel(entity), ref min, ref max);
+                C.GetModelDimensions(C.GetEntityModel(entity), ref min, ref max);
 
                 Vector3[] box = new Vector3[]
                 {
